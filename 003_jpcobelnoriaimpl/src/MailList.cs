@@ -8,9 +8,7 @@ using System.Runtime.Serialization;
 
 using Microsoft.VisualBasic.FileIO;
 
-using jp.co.belnoria.ws.db;
 using jp.co.belnoria.ws;
-using jp.co.belnoria.ws.util;
 
 using Util;
 

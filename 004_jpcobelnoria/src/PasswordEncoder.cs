@@ -128,3 +128,16 @@ public class UsersUser {
     }
   }
 }
+
+/// <summary>Hashes a password as it is kept in Users.xml: the hex of its UTF-8 SHA-256.</summary>
+public static class PasswordEncoder
+{
+  public static string Encode(string password)
+  {
+    using (var sha = System.Security.Cryptography.SHA256.Create())
+    {
+      byte[] hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password ?? ""));
+      return System.BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+    }
+  }
+}

@@ -10,7 +10,6 @@ using jp.co.belnoria.ws.controller;
 using jp.co.belnoria.ios.check;
 using jp.co.belnoria.ios.master;
 using jp.co.belnoria.impl.ios.checker;
-using jp.co.belnoria.ios.check.module;
 using System.Collections.Generic;
 using System.Linq;
 using Util;

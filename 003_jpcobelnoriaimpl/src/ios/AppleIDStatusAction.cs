@@ -4,7 +4,6 @@ using System.Security.Principal;
 using System.Net;
 using System.Text;
 using jp.co.belnoria.ws;
-using jp.co.belnoria.ws.util;
 using jp.co.belnoria.ws.controller;
 
 namespace jp.co.belnoria.impl.ios

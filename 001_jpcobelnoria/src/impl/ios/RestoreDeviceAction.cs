@@ -14,14 +14,8 @@ using jp.co.belnoria.impl.ios.restore;
 using jp.co.belnoria.impl.ios.license;
 using jp.co.belnoria.ios.device;
 using Util;
-using jp.co.belnoria.datastore;
-using jp.co.belnoria.msgstore;
-using jp.co.belnoria.notification.ui;
 
 using jp.co.belnoria.ws;
-using jp.co.belnoria.ws.SYS;
-using jp.co.belnoria.ws.UI;
-using jp.co.belnoria.ws.model;
 using jp.co.belnoria.ws.controller;
 
 /// <summary>

@@ -9,7 +9,6 @@ using jp.co.belnoria.ws;
 using jp.co.belnoria.ws.account;
 using Util;
 using jp.co.belnoria.ios.device;
-using jp.co.belnoria.impl.ios.i18n;
 using jp.co.belnoria.impl.ios.restore;
 
 namespace jp.co.belnoria.impl.ios

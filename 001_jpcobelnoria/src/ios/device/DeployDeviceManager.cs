@@ -121,7 +121,7 @@ namespace jp.co.belnoria.ios.device
       foreach(var file in FileUtil.GetFiles(dataPath, "*.xml", false))
       {
         var str = file.Name.Replace(file.Extension, "");
-        var device = new RestorePointDeviceInfo(str, UUID);
+        var device = new DeployDevice(str, UUID);
         _deviceList.AddDevice(device);
         list.Add(str);
       }
@@ -204,7 +204,7 @@ namespace jp.co.belnoria.ios.device
             foreach(var file in FileUtil.GetFiles(dataPath, "*.xml", false))
             {
               str = file.Name.Replace(file.Extension, "");
-              var device = new RestorePointDeviceInfo(str, UUID);
+              var device = new DeployDevice(str, UUID);
               _deviceList.AddDevice(device);
               cl.Add(str);
             }

@@ -93,6 +93,12 @@ namespace jp.co.belnoria.ios.device{
 			return true;
 		}
 		
+		//全端末を照合した日時を記録
+		public void CheckAllDevices()
+		{
+			_lastCollation = DateTime.Now;
+		}
+		
 		//未照合端末をカウント
 		public int CountUnmatchDevice()
 		{

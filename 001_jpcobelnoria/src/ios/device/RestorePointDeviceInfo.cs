@@ -15,7 +15,7 @@ namespace jp.co.belnoria.ios.device
 	[Serializable()]
 	public class RestorePointDeviceInfo : IDeviceInfo
 	{
-		private const string restorePath = "RestorePoint";
+		private readonly string restorePath;
 		private const string devicedata = "devicedata";
 		private const string appdir = "app";
 		private const string backupdir = "backup";
@@ -37,8 +37,18 @@ namespace jp.co.belnoria.ios.device
 		/// </summary>
 		/// <param name="uuid">端末のUUID</param>
 		///　<param name="mgr">バックアップデータのUUID</param>
-		public RestorePointDeviceInfo(string uuid, string mgr)
+		public RestorePointDeviceInfo(string uuid, string mgr) : this(uuid, mgr, "RestorePoint")
 		{
+		}
+		/// <summary>
+		/// デバイス情報を取得する
+		/// </summary>
+		/// <param name="uuid">端末のUUID</param>
+		///　<param name="mgr">バックアップデータのUUID</param>
+		/// <param name="folder">バックアップデータの種類のフォルダ</param>
+		protected RestorePointDeviceInfo(string uuid, string mgr, string folder)
+		{
+			restorePath = folder;
 			_uuid = uuid;
 			_match = false;
 			_values = new Dictionary<string, object>();
@@ -110,7 +120,7 @@ namespace jp.co.belnoria.ios.device
 			get { return _registered; }
 		}
 		// ファイル名を取得
-		private string FileName()
+		protected virtual string FileName()
 		{
 			string currentDir = DeviceRestore.GetDocumentDirectory();
 			string filedir = Path.Combine(currentDir, restorePath, _mgruuid, devicedata);
@@ -118,7 +128,7 @@ namespace jp.co.belnoria.ios.device
 			return EnsureUnderRestorePoint(currentDir, filename);
 		}
 		// RestorePoint配下のパスであることを確認する
-		private static string EnsureUnderRestorePoint(string currentDir, string path)
+		private string EnsureUnderRestorePoint(string currentDir, string path)
 		{
 			string root = Path.GetFullPath(Path.Combine(currentDir, restorePath))
 				.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;

@@ -5,8 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Security.Principal;
 using jp.co.belnoria.ws;
-using jp.co.belnoria.ws.util;
-using jp.co.belnoria.ws.db;
 using jp.co.belnoria.ws.controller;
 
 namespace jp.co.belnoria.impl.ios.action

@@ -2,7 +2,6 @@ using System.IO;
 using System.Security.Principal;
 using jp.co.belnoria.ws;
 using jp.co.belnoria.ws.controller;
-using jp.co.belnoria.ws.util;
 
 namespace jp.co.belnoria.impl.ios.action
 {

@@ -2,7 +2,6 @@ using System.IO;
 using jp.co.belnoria.ws;
 using jp.co.belnoria.ws.view;
 using jp.co.belnoria.ws.view.tag;
-using jp.co.belnoria.ws.util;
 using jp.co.belnoria.impl;
 
 namespace jp.co.belnoria.impl.view.tag

@@ -17,16 +17,9 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
 
 using Util;
-using jp.co.belnoria.datastore;
-using jp.co.belnoria.msgstore;
-using jp.co.belnoria.notification.ui;
 
 using jp.co.belnoria.ws;
-using jp.co.belnoria.ws.model;
 using jp.co.belnoria.ws.account;
-using jp.co.belnoria.ws.UI;
-using jp.co.belnoria.ws.SYS;
-using jp.co.belnoria.ws.helper;
 using jp.co.belnoria.ws.controller;
 
 using jp.co.belnoria.ios.device;

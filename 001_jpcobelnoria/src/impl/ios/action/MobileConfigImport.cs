@@ -34,6 +34,7 @@ namespace jp.co.belnoria.impl.ios.action
       }
 
       IMobileConfigManager mcm = new DefaultMobileConfigManager();
+      mcm.Set(jp.co.belnoria.impl.ios.restore.BackupDataManagerFactory.newFactory("MobileConfigSet").newManager().Current.UUID);
       var mc = mcm.Create (filepath);
       if (mc == null) {
         //ファイルの記述に不備があったか、失敗した場合

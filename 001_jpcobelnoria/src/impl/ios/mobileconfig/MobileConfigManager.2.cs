@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using jp.co.belnoria.ios.mdm.ws;
 using jp.co.belnoria.ios.device;
 using Util;
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Microsoft.VisualBasic.FileIO;
 
 using jp.co.belnoria.ios.device;
-using jp.co.belnoria.ios.restore;
 
 namespace jp.co.belnoria.impl.ios.restore
 {

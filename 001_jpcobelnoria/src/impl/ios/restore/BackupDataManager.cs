@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Util;
-using jp.co.belnoria.ios.mdm.ws;
 using jp.co.belnoria.impl.ios.mobileconfig;
 using jp.co.belnoria.ios.device;
-using jp.co.belnoria.impl.ios.i18n;
 using jp.co.belnoria.ws.controller;
 
 namespace jp.co.belnoria.impl.ios.restore

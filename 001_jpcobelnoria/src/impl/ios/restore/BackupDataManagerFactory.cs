@@ -14,7 +14,7 @@ namespace jp.co.belnoria.impl.ios.restore
   }
 
   [jp.co.belnoria.ws.ModuleAttribute(Name="Deploy")]
-  public class DeployMasterManagerFactory : BackupDataManagerFactory
+  public class DeployMasterManagerFactory : jp.co.belnoria.ios.master.MasterManagerFactory
   {
     public override IBackupDataManager newManager() {
       return new DeployMasterManager();

@@ -7,7 +7,6 @@ namespace jp.co.belnoria.impl.ios.view
   using System.Resources;
   using jp.co.belnoria.ws;
   using jp.co.belnoria.ws.controller;
-  using jp.co.belnoria.ws.misc;
   using jp.co.belnoria.ws.view;
   using jp.co.belnoria.ws.view.tag;
   using Util;

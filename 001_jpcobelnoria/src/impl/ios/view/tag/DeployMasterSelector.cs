@@ -14,15 +14,10 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
 
 using Util;
-using jp.co.belnoria.datastore;
-using jp.co.belnoria.msgstore;
-using jp.co.belnoria.notification.ui;
 
 using jp.co.belnoria.ws;
 using jp.co.belnoria.ws.account;
 using jp.co.belnoria.ws.view.tag;
-using jp.co.belnoria.ws.UI;
-using jp.co.belnoria.ws.SYS;
 
 using jp.co.belnoria.impl.ios.restore;
 using jp.co.belnoria.ios.device;

@@ -5,7 +5,6 @@ using System.Linq;
 using jp.co.belnoria.ws;
 using jp.co.belnoria.ws.view.tag;
 using jp.co.belnoria.ios.device;
-using jp.co.belnoria.ios.restore;
 using jp.co.belnoria.impl.ios.restore;
 
 namespace jp.co.belnoria.impl.ios.view.tag
@@ -25,6 +24,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
         {
             BackupDataManagerFactory factory = BackupDataManagerFactory.newFactory("MobileConfigSet");
             IBackupDataManager manager = factory.newManager();
+            manager.Select((obj as RequestParser)?.GetParameter("RestorePointID"));
 
             string sLine = System.IO.File.ReadAllText(@".\htdocs\helper\MobileConfigSetInfo.html");
 

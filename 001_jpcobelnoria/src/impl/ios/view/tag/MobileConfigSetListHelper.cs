@@ -7,9 +7,7 @@ using System.Collections.Generic;
 using jp.co.belnoria.ws;
 using jp.co.belnoria.ws.view.tag;
 using jp.co.belnoria.ios.device;
-using jp.co.belnoria.ios.restore;
 using jp.co.belnoria.impl.ios.restore;
-using jp.co.belnoria.impl.ios.service;
 
 namespace jp.co.belnoria.impl.ios.view.tag
 {

@@ -1,0 +1,42 @@
+using System.Data.Common;
+using System.Data.SQLite;
+using System.IO;
+
+namespace Util
+{
+    /// <summary>One connection to a SQLite file; exist tells whether the file was there before it was opened.</summary>
+    public class SQLite
+    {
+        private readonly SQLiteConnection connection;
+
+        public bool exist { get; private set; }
+
+        public SQLite(string path)
+        {
+            exist = File.Exists(path);
+            connection = new SQLiteConnection("Data Source=" + path);
+            connection.Open();
+        }
+
+        public DbDataReader Select(string sql)
+        {
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                return command.ExecuteReader();
+            }
+        }
+
+        public void Execute(string sql, out int rows)
+        {
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                rows = command.ExecuteNonQuery();
+            }
+        }
+
+        public void Close()
+        {
+            connection.Close();
+        }
+    }
+}
