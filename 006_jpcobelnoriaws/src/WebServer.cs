@@ -40,7 +40,7 @@ namespace jp.co.belnoria.ws
         {
             string path = req.Url.AbsolutePath.TrimStart('/');
             string view = Uri.UnescapeDataString(path.Split('/')[0]);
-            bool isStatic = path.Length == 0
+            bool isStatic = req.Url.PathAndQuery == "/"
                 || (PluginManager<HttpView>.GetInstance(view) == null && req.QueryString["action"] == null && req.QueryString["controller"] == null && !req.HasEntityBody);
             return isStatic ? AuthenticationSchemes.Anonymous : AuthenticationSchemes.Basic;
         }
@@ -77,7 +77,7 @@ namespace jp.co.belnoria.ws
             var response = context.Response;
             try
             {
-                if (context.Request.Url.AbsolutePath == "/")
+                if (context.Request.Url.PathAndQuery == "/")
                 {
                     response.Redirect(((IStartPage)this).StartPage(context.Request.Url.Port).ToString());
                     return;

@@ -35,13 +35,21 @@ namespace Util
         /// <summary>null when there is no file.</summary>
         public static T Deserialize2(string path)
         {
-            if (!File.Exists(path))
+            // opened, not looked up with File.Exists, which under Mono does not map a Windows path such as "dir\file"
+            try
+            {
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    return (T)new DataContractSerializer(typeof(T)).ReadObject(fs);
+                }
+            }
+            catch (FileNotFoundException)
             {
                 return null;
             }
-            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            catch (DirectoryNotFoundException)
             {
-                return (T)new DataContractSerializer(typeof(T)).ReadObject(fs);
+                return null;
             }
         }
 
