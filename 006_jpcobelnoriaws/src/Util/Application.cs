@@ -8,7 +8,7 @@ namespace Util
     {
         public static string GetProgramDirectory()
         {
-            return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            return Path.GetDirectoryName(typeof(Application).Assembly.Location);
         }
 
         /// <summary>True when the 64-bit iTunes is installed (its key in the 64-bit registry view).</summary>

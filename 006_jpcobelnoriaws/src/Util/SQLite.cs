@@ -1,3 +1,4 @@
+using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
@@ -18,11 +19,15 @@ namespace Util
             connection.Open();
         }
 
+        /// <summary>The rows, read in full, so that a reader left open holds no lock on the file.</summary>
         public DbDataReader Select(string sql)
         {
             using (var command = new SQLiteCommand(sql, connection))
+            using (var reader = command.ExecuteReader())
             {
-                return command.ExecuteReader();
+                var table = new DataTable();
+                table.Load(reader);
+                return table.CreateDataReader();
             }
         }
 
