@@ -40,6 +40,7 @@ namespace WebServer.Tests
     {
         public HttpStatusCode Status;
         public string ContentType;
+        public string Disposition;
         public HttpResponseHeaders Headers;
         public byte[] Bytes;
         public string Text { get { return Encoding.UTF8.GetString(Bytes); } }
@@ -106,6 +107,7 @@ namespace WebServer.Tests
                     Status = message.StatusCode,
                     ContentType = message.Content.Headers.ContentType == null ? null : message.Content.Headers.ContentType.MediaType,
                     Headers = message.Headers,
+                    Disposition = message.Content.Headers.ContentDisposition == null ? null : message.Content.Headers.ContentDisposition.ToString(),
                     Bytes = message.Content.ReadAsByteArrayAsync().Result,
                 };
             }
@@ -118,7 +120,7 @@ namespace WebServer.Tests
             Assert.Equal("application/x-iosinspector-filename", named.ContentType);
             name = named.Text;
             var file = Get("/Download/export.csv?controller=ExportAll&action=Download");
-            Assert.Equal("attachment;filename=export.csv", file.Header("Content-Disposition") ?? file.Headers.ToString());
+            Assert.Equal("attachment; filename=export.csv", file.Disposition);
             return file.Bytes;
         }
 
