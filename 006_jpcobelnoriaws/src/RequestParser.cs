@@ -99,19 +99,8 @@ namespace jp.co.belnoria.ws
 
         private static string HeaderValue(string headers, string name)
         {
-            string token = " " + name + "=\"";
-            int i = headers.IndexOf(token, StringComparison.OrdinalIgnoreCase);
-            if (i < 0)
-            {
-                token = ";" + name + "=\"";
-                i = headers.IndexOf(token, StringComparison.OrdinalIgnoreCase);
-            }
-            if (i < 0)
-            {
-                return null;
-            }
-            i += token.Length;
-            return headers.Substring(i, headers.IndexOf('"', i) - i);
+            var match = System.Text.RegularExpressions.Regex.Match(headers, "[ ;]" + name + "=(\"(?<v>[^\"]*)\"|(?<v>[^;\r\n]*))", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return match.Success ? match.Groups["v"].Value : null;
         }
 
         private static int IndexOf(byte[] data, byte[] pattern, int from)
