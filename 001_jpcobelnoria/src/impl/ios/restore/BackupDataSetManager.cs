@@ -6,7 +6,7 @@ using Util;
 
 namespace jp.co.belnoria.impl.ios.restore{
 	/// <summary>
-	/// バックアップデータ(復元点、展開セット)の管理クラス。
+	/// バックアップデータ(復元点、展開セット、構成プロファイルセット)の管理クラス。
 	/// セットごとに &lt;フォルダ&gt;\&lt;UUID&gt;.xml(バイナリ)と格納ディレクトリ &lt;UUID&gt; を持つ。
 	/// </summary>
 	public abstract class BackupDataSetManager<T> : IBackupDataManager where T : class, IBackupDataInfo{
@@ -21,9 +21,9 @@ namespace jp.co.belnoria.impl.ios.restore{
 		
 		protected BackupDataSetManager(string folder){
 			restorePath = folder;
-			string setpath = Path.Combine(DeviceRestore.GetDocumentDirectory(), restorePath, settingFile);
-			Directory.CreateDirectory(Path.GetDirectoryName(setpath));
 			if(_settings == null){
+				string setpath = Path.Combine(DeviceRestore.GetDocumentDirectory(), restorePath, settingFile);
+				Directory.CreateDirectory(Path.GetDirectoryName(setpath));
 				if(File.Exists(setpath)){
 					_settings = Serializer<MobileConfigSettings>.Deserialize(setpath);
 				}else{
@@ -35,6 +35,10 @@ namespace jp.co.belnoria.impl.ios.restore{
 		
 		//新しいセット
 		protected abstract T Create(string name, string comment);
+		
+		//セットの格納ディレクトリを作った後の処理
+		protected virtual void Created(T restore){
+		}
 		
 		IBackupDataInfo IBackupDataManager.Current{
 			get{
@@ -94,6 +98,7 @@ namespace jp.co.belnoria.impl.ios.restore{
 			T restore = Create(name, comment);
 			Serializer<T>.SerializeBin(restore, Path.Combine(docdir, restore.UUID + ".xml"));
 			Directory.CreateDirectory(Path.Combine(docdir, restore.UUID));
+			Created(restore);
 			return restore.UUID;
 		}
 		
