@@ -79,9 +79,7 @@ namespace jp.co.belnoria.ios.device
     {
       if (uuids.Count > 0)
       {
-        var reader = new jp.co.belnoria.impl.ios.license.LicenseReader();
-        reader.Initialize();
-        reader.Consume(uuids.Select(n => new Tuple<string, string, DateTime>(n, (string)_deviceList.Devices[n].Value("IMEI"), _deviceList.Devices[n].Registered)).ToArray());
+        new jp.co.belnoria.impl.ios.license.LicenseReader().Consume(uuids.Select(n => new Tuple<string, string, DateTime>(n, (string)_deviceList.Devices[n].Value("IMEI"), _deviceList.Devices[n].Registered)).ToArray());
       }
     }
 

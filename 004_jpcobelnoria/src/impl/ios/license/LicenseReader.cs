@@ -64,14 +64,12 @@ namespace jp.co.belnoria.impl.ios.license
         public void Consume(Tuple<string, string, DateTime>[] devices)
         {
             var consumed = Consumed();
-            foreach (var device in devices)
+            var added = devices.Where(d => !consumed.Any(n => n.Item1 == d.Item1)).GroupBy(d => d.Item1).Select(g => g.First()).ToList();
+            if (added.Count > 0)
             {
-                if (!consumed.Any(n => n.Item1 == device.Item1))
-                {
-                    consumed.Add(device);
-                }
+                consumed.AddRange(added);
+                Serializer<List<Tuple<string, string, DateTime>>>.SerializeBin(consumed, DevicesFile);
             }
-            Serializer<List<Tuple<string, string, DateTime>>>.SerializeBin(consumed, DevicesFile);
         }
 
         private static List<Tuple<string, string, DateTime>> Consumed()
