@@ -31,6 +31,8 @@ namespace WebServer.Tests
             var before = DeploySets();
 
             Assert.Equal("conv", server.Get("/htmlf/RestorePointName?RestorePointID=" + rp).Text);
+            string other = RestorePointTests.RestorePoint(server, "conv-other", ServerFixture.Device("iPhoneB"));
+            Assert.Equal("conv-other", server.Get("/htmlf/RestorePointName?RestorePointID=" + other).Text);
             Assert.Equal("application/x-convert-success", server.Get("/htmlf/?action=RestorePointConvert&RestorePointID=" + rp + "&check1=conv0").ContentType);
             string set = DeploySets().Except(before).Single();
             Assert.True(File.Exists(server.Path("Deploy/" + set + "/devicedata/conv0.xml")));

@@ -135,11 +135,13 @@ namespace WebServer.Tests
         public void DeviceProgramStartsWithItsArgumentsAndStops()
         {
             server.Get("/htmlf/?action=LaunchiOSInspectorEx&args=--watch%20" + server.Port);
-            Thread.Sleep(500);
-            Assert.True(Running("iOSInspector.exe --watch " + server.Port));
-            server.Get("/htmlf/?action=LaunchiOSInspectorEx&stop=1");
+            server.Get("/htmlf/?action=LaunchiOSInspectorEx&args=--again%20" + server.Port);
             Thread.Sleep(500);
             Assert.False(Running("iOSInspector.exe --watch " + server.Port));
+            Assert.True(Running("iOSInspector.exe --again " + server.Port));
+            server.Get("/htmlf/?action=LaunchiOSInspectorEx&stop=1");
+            Thread.Sleep(500);
+            Assert.False(Running("iOSInspector.exe --again " + server.Port));
         }
 
         [Fact]

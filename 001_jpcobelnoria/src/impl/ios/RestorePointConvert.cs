@@ -57,12 +57,12 @@ namespace jp.co.belnoria.impl.ios
                     var dipomfac = DeviceManagerFactory.newFactory("Deploy");
                     var dipom = dipomfac.newManager();
 
+                    //復元ポイントを選択する
+                    imanager.Select(restorepointid);
+
                     //復元ポイントのリストの選択をすべてはずす
                     manager.Set(imanager.Current.UUID, false);
                     manager.UpdateAll();
-
-                    //復元ポイントを選択する
-                    imanager.Select(restorepointid);
                     string date = DateTime.Now.ToString("yyyyMMdd_HHmmss");
 
                     //Userを取得
