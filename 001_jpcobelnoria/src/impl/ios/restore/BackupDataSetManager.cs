@@ -36,10 +36,6 @@ namespace jp.co.belnoria.impl.ios.restore{
 		//新しいセット
 		protected abstract T Create(string name, string comment);
 		
-		//セットの格納ディレクトリを作った後の処理
-		protected virtual void Created(T restore){
-		}
-		
 		IBackupDataInfo IBackupDataManager.Current{
 			get{
 				return _restore;
@@ -98,7 +94,6 @@ namespace jp.co.belnoria.impl.ios.restore{
 			T restore = Create(name, comment);
 			Serializer<T>.SerializeBin(restore, Path.Combine(docdir, restore.UUID + ".xml"));
 			Directory.CreateDirectory(Path.Combine(docdir, restore.UUID));
-			Created(restore);
 			return restore.UUID;
 		}
 		
