@@ -64,8 +64,9 @@ namespace WebServer.Tests
             Devices();
             string list = server.Get("/htmlf/CollationList").Text;
             Assert.Contains("<tr><th>突合済み</th><th>重複</th><th>Tel</th><th class=\"t_top\">AppleID</th><th class=\"t_top\">IMEI</th></tr>", list);
-            Assert.Contains("<td data-checked=\"1\"><img src=\"images/check.gif\" width=\"15\" height=\"15\"/></td><td id=\"dupe0\"><a href=\"/export/?controller=ExportAll&amp;action=ExportDupeList&amp;SelectedKey=09011110001\">重複</a></td>\n<td>09011110001</td>", list);
-            Assert.Contains("<td data-checked=\"1\"><img src=\"images/check.gif\" width=\"15\" height=\"15\"/></td><td></td>\n<td>090-1111-0002</td>", list);
+            Assert.Contains("<td data-checked=\"1\"><img src=\"images/check.gif\" width=\"15\" height=\"15\"/></td><td id=\"dupe0\"><a href=\"/export/?controller=ExportAll&amp;action=ExportDupeList&amp;SelectedKey=09011110001\">重複</a></td>\n<td><a href=\"/html/collation_detail?SelectedDevice=d", list);
+            Assert.Contains("&amp;SelectedKey=09011110001\">09011110001</a></td>", list);
+            Assert.Contains("<td data-checked=\"1\"><img src=\"images/check.gif\" width=\"15\" height=\"15\"/></td><td></td>\n<td><a href=\"/html/collation_detail?SelectedDevice=d2&amp;SelectedKey=09011110002\">090-1111-0002</a></td>", list);
             Assert.Contains("<td data-checked=\"0\"></td><td></td>\n<td>09099990000</td>", list);
         }
 
@@ -78,6 +79,7 @@ namespace WebServer.Tests
             Assert.Contains("<tr><td>Tel</td><td>090-1111-0002</td><td><img src=\"/images/ball_green.png\" width=\"15\" height=\"15\"/></td><td>09011110002</td></tr>", detail);
             Assert.Contains("<tr><td>AppleID</td><td>u2@example.com</td><td><img src=\"/images/ball_red.png\" width=\"15\" height=\"15\"/></td><td>wrong@example.com</td></tr>", detail);
             Assert.Contains("<tr><td>IMEI</td><td>351234567890123</td><td><img src=\"/images/ball_green.png\" width=\"15\" height=\"15\"/></td><td>#</td></tr>", detail);
+            Assert.Contains("<input type=\"hidden\" name=\"SelectedDevice\" value=\"d2\"/>\n<input type=\"hidden\" name=\"SelectedKey\" value=\"09011110002\"/>", detail);
             string missing = server.Get("/htmlf/CollationDetail?SelectedDevice=d2&SelectedKey=000").Text;
             Assert.Contains("<td>Tel</td><td>090-1111-0002</td><td><img src=\"/images/ball_red.png\" width=\"15\" height=\"15\"/></td><td>このプライマリーキーはリストに存在しません。</td>", missing);
             Assert.Contains("<td>AppleID</td><td>u2@example.com</td><td><img src=\"/images/ball_gray.gif\" width=\"15\" height=\"15\"/></td><td></td>", missing);

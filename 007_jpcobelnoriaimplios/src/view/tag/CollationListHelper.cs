@@ -28,6 +28,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
                 string DupeTemplate = File.ReadAllText(@".\htdocs\helper\tdOkCollationList.html");
                 string NaiveTemplate = File.ReadAllText(@".\htdocs\helper\tdDupeCollationList.html");
                 string ItemTemplate = File.ReadAllText(@".\htdocs\helper\tdCollationList.html");
+                string KeyTemplate = File.ReadAllText(@".\htdocs\helper\aCollationList.html");
 
                 StringBuilder dummyNile = new StringBuilder();
                 var dummyEnumerator = collation.Contents.First();
@@ -56,7 +57,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
                         stringBuilder2.AppendFormat(DupeTemplate, collation.Checked(key) ? @"<img src=""images/check.gif"" width=""15"" height=""15""/>" : @"",
                             collation.Checked(key) ? "1" : "0");
                     }
-                    stringBuilder2.AppendFormat(ItemTemplate, key);
+                    stringBuilder2.AppendFormat(ItemTemplate, collation.Checked(key) ? string.Format(KeyTemplate, key, System.Uri.EscapeDataString(ValueNomalization.Do(collation.Keyname, key)), System.Uri.EscapeDataString(collation.KeyDevs(key).First())) : key);
                     foreach (var value in collation.Contents[key].Keys)
                     { 
                         stringBuilder2.AppendFormat(ItemTemplate, collation.Contents[key][value]);
