@@ -72,9 +72,9 @@ namespace WebServer.Tests
 
             File.Delete(server.Path("appleid/control.txt"));
             Assert.Equal("application/x-iosinspector-noresult", server.Get("/export/?controller=ExportAll&action=ExportMail").ContentType);
-            server.Write("appleid/control.txt", "Dear {Name}\r\nYour ID is {AppleID}\r\n{Name}\r\n", Encoding.GetEncoding("Shift_JIS"));
+            server.Write("appleid/control.txt", "Dear {Name}\r\nApple ID: {AppleID}  パスワード: {Password}\r\n{Name}\r\n", Encoding.GetEncoding("Shift_JIS"));
             string name;
-            Assert.Equal("Name,AppleID,", Encoding.GetEncoding("Shift_JIS").GetString(server.Export("action=ExportMail", out name)));
+            Assert.Equal("Name,AppleID,Password,", Encoding.GetEncoding("Shift_JIS").GetString(server.Export("action=ExportMail", out name)));
             Assert.Equal("AppleID.csv", name);
         }
     }

@@ -35,14 +35,11 @@ namespace jp.co.belnoria.impl.ios.action
 			{
 				HashSet<string> mailItems = new HashSet<string>();
 				string[] t = File.ReadAllLines(tmplt, Encoding.GetEncoding("Shift_JIS"));
-				// The greedy pattern takes everything from the first "{" to the last "}" on a
-				// line, so a line with two placeholders gives one name spanning both.
-				Regex r = new Regex(@"{(?<Name>.*)}");
+				Regex r = new Regex(@"{(?<Name>.*?)}");
 				foreach (string l in t)
 				{
-					if (r.IsMatch(l))
+					foreach (Match m in r.Matches(l))
 					{
-						var m = r.Match(l);
 						string name = m.Groups["Name"].Value;
 						// The HashSet drops repeated placeholders; its enumeration order, not file
 						// order, sets the column order below.
