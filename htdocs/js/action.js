@@ -3,7 +3,7 @@
 // the page: its Content-Type, ErrorRow and ErrorColumn when present, and the body the action
 // writes. An answered file name (application/x-iosinspector-filename) is fetched from the
 // Download view and saved. Attributes of a form or link:
-//   data-target="name"   the checked boxes named name are sent as target, joined by ";"
+//   data-target="name"   the checked boxes whose name begins with name are sent as target, joined by ";"
 //   data-devices="name"  the devices of the answer become boxes named name in the element of that id
 //   data-fill="name"     the answer fills the field of that name
 //   data-reload          the page reloads afterwards and shows the answer again
@@ -90,7 +90,7 @@
     e.preventDefault();
     var data = new FormData(form);
     if (form.dataset.target) {
-      var boxes = document.querySelectorAll('input[name="' + form.dataset.target + '"]:checked');
+      var boxes = document.querySelectorAll('input[name^="' + form.dataset.target + '"]:checked');
       data.set('target', Array.prototype.map.call(boxes, function (box) { return box.value; }).join(';'));
     }
     if (form.method === 'get') {
