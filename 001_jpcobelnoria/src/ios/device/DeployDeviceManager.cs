@@ -103,8 +103,13 @@ namespace jp.co.belnoria.ios.device
     static void watcher_Changed (object sender, FileSystemEventArgs e) {
       var file = new FileInfo(e.FullPath);
       var str = file.Name.Replace(file.Extension,"");
-      changedDevices.Add(str);
-      changed = true;
+      locker.EnterWriteLock();
+      try{
+        changedDevices.Add(str);
+        changed = true;
+      }finally{
+        locker.ExitWriteLock();
+      }
      }
 
     private void ReloadData()
