@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using jp.co.belnoria.ios.device;
 using jp.co.belnoria.impl.ios.restore;
 using Util;
 using Xunit;
@@ -81,14 +82,26 @@ namespace WebServer.Tests
                 Directory.CreateDirectory("Deploy/" + uuid);
                 Serializer<DeployMasterInfo>.SerializeBin(set, Path.Combine(dir.Dir, "Deploy", uuid + ".xml"));
                 Serializer<DeployMasterInfo>.SerializeBin(new DeployMasterInfo("other-set", "c"), Path.Combine(dir.Dir, "Deploy", "other.xml"));
+                Serializer<DeployMasterInfo>.SerializeBin(new DeployMasterInfo("<b>bold", "c"), Path.Combine(dir.Dir, "Deploy", "bold.xml"));
                 Serializer<MobileConfigSettings>.Serialize(new MobileConfigSettings { _default = uuid }, Path.Combine(dir.Dir, "Deploy", "settings.dat"));
 
                 string admin = (string)InProcess.Helper("DeployMasterSelector", InProcess.Principal("admin"));
                 Assert.Contains("<option value=\"" + uuid + "\" selected>selected-set</option>", admin);
                 Assert.Contains("\" >other-set</option>", admin);
+                Assert.Contains("\" >&lt;b&gt;bold</option>", admin);
                 Assert.StartsWith("<p >", admin);
                 Assert.StartsWith("<p style=\"display:none\">", (string)InProcess.Helper("DeployMasterSelector", InProcess.Principal("user")));
             }
+        }
+
+        [Fact]
+        public void TheLastAddedDeviceIsTheMaster()
+        {
+            var set = new DeployMaster();
+            set.AddDevice(new DeployDevice("one", ""));
+            Assert.Equal("one", set.Master.UUID);
+            set.UpdateDevice("two");
+            Assert.Equal("two", set.Master.UUID);
         }
     }
 }

@@ -105,6 +105,9 @@ namespace WebServer.Tests
             Assert.Equal("application/x-appleid-import-complete", server.Get("/htmlf/?action=AppleIDImportApply").ContentType);
             Assert.Equal(File.ReadAllBytes(server.Path("conf/new_appleid.csv")), File.ReadAllBytes(server.Path("conf/appleid.csv")));
             Assert.Contains("端末@example.com", File.ReadAllText(server.Path("conf/appleid_utf8.csv"), Encoding.UTF8));
+            Assert.Equal("application/x-appleid-import-complete", import("Name,AppleID,Password\r\n\"Sato, Taro\",a@example.com,\"p\"\"w\"\r\n").ContentType);
+            Assert.Equal("Name,AppleID,Password," + Environment.NewLine + "\"Sato, Taro\",a@example.com,\"p\"\"w\"," + Environment.NewLine,
+                File.ReadAllText(server.Path("conf/new_appleid.csv"), Encoding.GetEncoding("Shift_JIS")));
             server.Get("/htmlf/?action=AppleIDDelete");
             Assert.False(File.Exists(server.Path("conf/appleid.csv")));
         }

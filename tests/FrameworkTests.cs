@@ -57,6 +57,11 @@ namespace WebServer.Tests
             Assert.True(iOSLoggingAPI.Verify("ok"));
             Assert.False(iOSLoggingAPI.Verify("twice"));
             Assert.False(iOSLoggingAPI.Verify("noBackup"));
+            iOSLoggingAPI.Repair("twice", "admin");
+            Assert.True(iOSLoggingAPI.Verify("twice"));
+            // no verification leaves the log open
+            var fds = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ls", "-l /proc/" + System.Diagnostics.Process.GetCurrentProcess().Id + "/fd") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.DoesNotContain("ioslog.sqlite", fds.StandardOutput.ReadToEnd());
         }
 
         [Fact]

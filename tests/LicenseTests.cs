@@ -95,6 +95,7 @@ namespace WebServer.Tests
             Assert.Contains("<td>" + new DateTime(2026, 1, 1).ToString() + "</td>", admin);
             Assert.StartsWith("<form >", admin);
             Assert.StartsWith("<form style=\"display:none\">", server.Get("/htmlf/AccountEditor").Text);
+            Assert.Contains("<td>&lt;b&gt;x</td>", server.Get("/htmlf/AccountEditor?name=%3Cb%3Ex").Text);
         }
 
         [Fact]

@@ -77,5 +77,21 @@ namespace WebServer.Tests
             Assert.Equal("Name,AppleID,Password,", Encoding.GetEncoding("Shift_JIS").GetString(server.Export("action=ExportMail", out name)));
             Assert.Equal("AppleID.csv", name);
         }
+
+        [Fact]
+        public void TheListIsKeptInTheProgramFolderWhateverTheWorkingDirectory()
+        {
+            using (new InProcess())
+            {
+                Directory.Delete("appleid", true);
+                File.WriteAllText("list.csv", "mail,name\r\na@example.com,A\r\n");
+                var list = new jp.co.belnoria.impl.MailList();
+                Assert.True(list.Init("list.csv"));
+                list.Save();
+                Assert.Equal("A", jp.co.belnoria.impl.MailList.Load().Values("a@example.com")["name"]);
+                jp.co.belnoria.impl.MailList.Clear();
+                Assert.Null(jp.co.belnoria.impl.MailList.Load());
+            }
+        }
     }
 }

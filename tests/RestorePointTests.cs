@@ -68,6 +68,8 @@ namespace WebServer.Tests
 
             string status = server.Get("/htmlf/RestoreDeviceStatus?RestorePointID=" + uuid).Text;
             Assert.Contains("<tr><td>new</td><td>a@example.com</td><td>2026-12-01 09:00:00</td><td id=\"status_rp-one1\"></td></tr>", status);
+            string marked = RestorePoint(server, "rp-mark", ServerFixture.Device("&lt;b&gt;x", appleid: "&lt;i&gt;a@example.com"));
+            Assert.Contains("<tr><td>&lt;b&gt;x</td><td>&lt;i&gt;a@example.com</td>", server.Get("/htmlf/RestoreDeviceStatus?RestorePointID=" + marked).Text);
 
             var targets = server.Get("/htmlf/?action=RestoreTargetList&RestorePointID=" + uuid);
             Assert.Equal("application/xml", targets.ContentType);

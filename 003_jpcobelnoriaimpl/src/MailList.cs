@@ -204,23 +204,22 @@ namespace jp.co.belnoria.impl
 			{
 				Directory.CreateDirectory(xmlDir);
 			}
-			// The relative path resolves against the working directory, while the folder made
-			// above sits under the program directory.
-			Serializer<MailList>.Serialize2(this, xmlFile);
+			Serializer<MailList>.Serialize2(this, Path.Combine(tpl, xmlFile));
 			
 			return true;
 		}
 
 		public static MailList Load()
 		{
-			return Serializer<MailList>.Deserialize2(xmlFile);
+			return Serializer<MailList>.Deserialize2(Path.Combine(Util.Application.GetProgramDirectory(), xmlFile));
 		}
 
 		public static void Clear()
 		{
-			if (File.Exists(xmlFile))
+			string path = Path.Combine(Util.Application.GetProgramDirectory(), xmlFile);
+			if (File.Exists(path))
 			{
-				File.Delete(xmlFile);
+				File.Delete(path);
 			}
 		}
 		

@@ -26,7 +26,6 @@ namespace jp.co.belnoria.impl.isoa.logging
         {
             if(msgs == null)
             {
-              msgs = new Dictionary<string, MessagesMessage>();
              Init();
             }
             MessagesMessage msg;
@@ -47,13 +46,16 @@ namespace jp.co.belnoria.impl.isoa.logging
                 XmlSerializer xs = new XmlSerializer(typeof(Messages));
                 m = xs.Deserialize(fs) as Messages;
             }
+            // The list is published only once it is complete, and a failed load leaves it null.
+            var list = new Dictionary<string, MessagesMessage>();
             foreach (var i in m.Message)
             {
-                if (!msgs.ContainsKey(i.code))
+                if (!list.ContainsKey(i.code))
                 {
-                    msgs.Add(i.code, i);
+                    list.Add(i.code, i);
                 }
             }
+            msgs = list;
         }
 
         /// <remarks/>

@@ -288,70 +288,78 @@ namespace jp.co.belnoria.impl.isoa.logging
    public static bool Verify(string tag) {
      // ログ取得可
      var connection = Connect();
-     // MaxValue and MinValue make the final comparison false unless both timestamps were actually
-     // parsed.
-     var backupregst = DateTime.MaxValue;
-     var amdeviceend = DateTime.MinValue;
-     var backupCount = 0;
+     System.Data.Common.DbDataReader dr = null;
+     try {
+       // MaxValue and MinValue make the final comparison false unless both timestamps were actually
+       // parsed.
+       var backupregst = DateTime.MaxValue;
+       var amdeviceend = DateTime.MinValue;
+       var backupCount = 0;
 
-     var sb = new StringBuilder();
-     sb.Append("SELECT * FROM IOSLog ");
-     sb.AppendFormat("where repairuser is not null and tag = '{0}'", Escape(tag));
-     var sql = sb.ToString();
-     var dr = connection.Select(sql);
-     // Any row already carrying a repair user counts as verified, skipping the backup checks.
-     while (dr.Read()) {
-       return true;
-     }
-     dr.Close();
-
-     sb.Clear();
-     sb.Append("SELECT registered FROM IOSLog ");
-     sb.AppendFormat("where tag = '{0}' ", Escape(tag));
-     // Exactly one informational backup entry is required; zero or several make the device fail
-     // verification.
-     sb.Append("and source = 'AMDevice.Backup' and level = '2'");
-     sql = sb.ToString();
-     dr = connection.Select(sql);
-     while (dr.Read()) {
-       backupCount++;
-       string r = dr.GetString(0);
-       if (!DateTime.TryParse(r, out backupregst)) {
-         return false;
+       var sb = new StringBuilder();
+       sb.Append("SELECT * FROM IOSLog ");
+       sb.AppendFormat("where repairuser is not null and tag = '{0}'", Escape(tag));
+       var sql = sb.ToString();
+       dr = connection.Select(sql);
+       // Any row already carrying a repair user counts as verified, skipping the backup checks.
+       while (dr.Read()) {
+         return true;
        }
-     }
+       dr.Close();
 
-     dr.Close();
-     // backupCount is reused for the end-message count below, hence the reset.
-     if (backupCount != 1)
-       return false;
-     backupCount = 0;
-
-     sb.Clear();
-     sb.Append("SELECT registered FROM IOSLog ");
-     sb.AppendFormat("where tag = '{0}' ", Escape(tag));
-     sb.Append("and source = 'AMDevice.end'");
-     sql = sb.ToString();
-     dr = connection.Select(sql);
-     while (dr.Read()) {
-       backupCount++;
-       string r = dr.GetString(0);
-       if (!DateTime.TryParse(r, out amdeviceend)) {
-         return false;
+       sb.Clear();
+       sb.Append("SELECT registered FROM IOSLog ");
+       sb.AppendFormat("where tag = '{0}' ", Escape(tag));
+       // Exactly one informational backup entry is required; zero or several make the device fail
+       // verification.
+       sb.Append("and source = 'AMDevice.Backup' and level = '2'");
+       sql = sb.ToString();
+       dr = connection.Select(sql);
+       while (dr.Read()) {
+         backupCount++;
+         string r = dr.GetString(0);
+         if (!DateTime.TryParse(r, out backupregst)) {
+           return false;
+         }
        }
+
+       dr.Close();
+       // backupCount is reused for the end-message count below, hence the reset.
+       if (backupCount != 1)
+         return false;
+       backupCount = 0;
+
+       sb.Clear();
+       sb.Append("SELECT registered FROM IOSLog ");
+       sb.AppendFormat("where tag = '{0}' ", Escape(tag));
+       sb.Append("and source = 'AMDevice.end'");
+       sql = sb.ToString();
+       dr = connection.Select(sql);
+       while (dr.Read()) {
+         backupCount++;
+         string r = dr.GetString(0);
+         if (!DateTime.TryParse(r, out amdeviceend)) {
+           return false;
+         }
+       }
+
+       dr.Close();
+
+       if (backupCount != 1)
+         return false;
+
+       // For example, backup at 10:00:00 and end at 10:05:00 passes; equal timestamps fail because
+       // the comparison is strict.
+       if (backupregst < amdeviceend)   //バックアップ完了メッセージ後に取得完了メッセージが登録
+         return true;
+       else
+         return false;
+     } finally {
+       // Every return closes the last reader and the connection.
+       if (dr != null)
+         dr.Close();
+       connection.Close();
      }
-
-     dr.Close();
-
-     if (backupCount != 1)
-       return false;
-
-     // For example, backup at 10:00:00 and end at 10:05:00 passes; equal timestamps fail because
-     // the comparison is strict.
-     if (backupregst < amdeviceend)   //バックアップ完了メッセージ後に取得完了メッセージが登録
-       return true;
-     else
-       return false;
    }
 
 

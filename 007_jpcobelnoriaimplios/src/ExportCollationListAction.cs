@@ -64,8 +64,8 @@ namespace jp.co.belnoria.impl.ios
                 string quotetemplate = "\"=\"\"{0}\"\"\",";
 
                 StringBuilder dummyNile = new StringBuilder();
-                var dummyEnumerator = collation.Contents.First();
-                foreach (var name in dummyEnumerator.Value.Keys)
+                var dummyEnumerator = collation.Contents.FirstOrDefault();
+                foreach (var name in dummyEnumerator.Value?.Keys ?? Enumerable.Empty<string>())
                 {
                     dummyNile.AppendFormat("{0},", name);
                 }

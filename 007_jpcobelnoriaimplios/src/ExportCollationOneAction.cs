@@ -54,6 +54,11 @@ namespace jp.co.belnoria.impl.ios
 
             string keyvalue = request.GetParameter("SelectedKey");
             CollationList collation = (CollationList)checker.Current;
+            if (collation == null)
+            {
+                response.ContentType = "application/x-iosinspector-noresult";
+                return;
+            }
             Dictionary<string, object> item = checker.Current.Result(di); 
 
             string template = File.ReadAllText(@".\csv\listCollationDetail.csv");
@@ -89,8 +94,8 @@ namespace jp.co.belnoria.impl.ios
             }
             else
             {
-                var AppendEmpty = collation.Contents.First();
-                dic = AppendEmpty.Value;
+                var AppendEmpty = collation.Contents.FirstOrDefault();
+                dic = AppendEmpty.Value ?? dic;
                 XML xml = new XML(di.OpenStream());
                 string xpath = XPathNamer.GetXPath(collation.Keyname);
                 var version = xml.XPathEvalute(xpath).ToString();

@@ -45,6 +45,7 @@ namespace Util
                     arguments.AddParam(p.Key, "", p.Value);
                 }
             }
+            using (stream)
             using (var writer = new StringWriter())
             {
                 transform.Transform(new XPathDocument(stream), arguments, writer);

@@ -28,7 +28,7 @@ namespace jp.co.belnoria.impl.ios
       if (string.IsNullOrEmpty (name))
         return;
 
-      var commeparam = parms.First (n => n.Key == "comment");
+      var commeparam = parms.FirstOrDefault (n => n.Key == "comment");
       comment = commeparam.Value;
       cls = parms.FirstOrDefault (n => n.Key == "class").Value;
 

@@ -55,7 +55,9 @@ namespace jp.co.belnoria.impl.ios{
 				
 				StreamReader sr =             new StreamReader(deviceinfopath);
 				//ファイルの読み込み
-				XElement deviceinfo =             XElement.Parse(sr.ReadToEnd());
+				string text =             sr.ReadToEnd();
+				sr.Close();
+				XElement deviceinfo =             XElement.Parse(text);
 				
 				string m =             deviceinfo.Element("DeviceName").Value;
 				string sn =             deviceinfo.Element("SerialNumber").Value;
@@ -64,7 +66,6 @@ namespace jp.co.belnoria.impl.ios{
 				
 				string aid =             deviceinfo.Element("AppleID").Value;
 				
-				sr.Close();
 				
 				//リストへ追加
 				root_devices.Add(new XElement("Device",

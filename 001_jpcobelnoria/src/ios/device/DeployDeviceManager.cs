@@ -167,7 +167,8 @@ namespace jp.co.belnoria.ios.device
              //ファイルの変更を検知したら追加、削除を判定
             changed = false;
             string recentChange = "";
-            foreach(var c in changedDevices)
+            //最後に書き込まれた端末を残す
+            foreach(var c in changedDevices.OrderByDescending(n => File.GetLastWriteTimeUtc(Path.Combine(jp.co.belnoria.impl.ios.DeviceRestore.GetDocumentDirectory(), restorePath, UUID, devicedata, n + ".xml"))))
             {
               _deviceList.UpdateDevice(c);
               cl.Add(c);

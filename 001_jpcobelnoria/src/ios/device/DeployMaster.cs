@@ -70,6 +70,7 @@ namespace jp.co.belnoria.ios.device{
 			//ver.2で、端末を一台しかもたないもののため、クリアして再登録する
 			_devices.Clear();			
 			_devices.Add(dev.UUID, dev);
+			_masterUUID = dev.UUID;
 			_lastUpdate = DateTime.Now;
 		}
 		
@@ -89,6 +90,7 @@ namespace jp.co.belnoria.ios.device{
 			else
 			{
 				_devices.Add(uuid, new DeployDevice(uuid, _uuid));
+				_masterUUID = uuid;
 			}
 			return true;
 		}

@@ -70,34 +70,28 @@ namespace jp.co.belnoria.ios.device
 				//Nameの取得
 				navi.MoveToRoot();
 				navi.MoveToChild("Root", "");
-				navi.MoveToChild("DeviceName", "");
-				_name = navi.Value;
+				_name = navi.MoveToChild("DeviceName", "") ? navi.Value : "";
 				//Registeredの取得
 				navi.MoveToRoot();
 				navi.MoveToChild("Root", "");
-				navi.MoveToChild("Date", "");
-				string d = navi.Value;
+				string d = navi.MoveToChild("Date", "") ? navi.Value : "";
 				DateTime.TryParse(d, out _registered);
 				//Tagを取得
 				navi.MoveToRoot();
 				navi.MoveToChild("Root", "");
-				navi.MoveToChild("Tag", "");
-				_tag = navi.Value;
+				_tag = navi.MoveToChild("Tag", "") ? navi.Value : "";
 				//AppleIDを取得
 				navi.MoveToRoot();
 				navi.MoveToChild("Root", "");
-				navi.MoveToChild("AppleID", "");
-				_values.Add("AppleID", navi.Value);
+				_values.Add("AppleID", navi.MoveToChild("AppleID", "") ? navi.Value : "");
 				//Telを取得
 				navi.MoveToRoot();
 				navi.MoveToChild("Root", "");
-				navi.MoveToChild("PhoneNumber", "");
-				_values.Add("Tel", navi.Value);
+				_values.Add("Tel", navi.MoveToChild("PhoneNumber", "") ? navi.Value : "");
 				//IMEIを取得
 				navi.MoveToRoot();
 				navi.MoveToChild("Root", "");
-				navi.MoveToChild("IMEI", "");
-				_values.Add("IMEI", navi.Value);
+				_values.Add("IMEI", navi.MoveToChild("IMEI", "") ? navi.Value : "");
 			}
 			//Hashを取得
 			_hash = DeviceIO.FileHash(FileName());

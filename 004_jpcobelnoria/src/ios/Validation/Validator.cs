@@ -51,8 +51,7 @@ namespace jp.co.belnoria.ios.Validation
         {
             LoggerFactory fact = LoggerFactory.newFactory();
             Logger logger = fact.newLogger();
-            logger.WriteRepairLog(dev.Tag, user.Name);
-            return true;
+            return logger.WriteRepairLog(dev.Tag, user.Name);
         }
 
         public static bool RepairAll(IUserInfo user)

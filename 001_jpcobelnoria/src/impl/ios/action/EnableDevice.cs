@@ -51,6 +51,7 @@ namespace jp.co.belnoria.impl.ios.action
 				//プロセス（実行ファイル）を実行
 				Process p = Process.Start(processInfo);
 				p.WaitForExit();
+				p.Close();
 			}
 		}
 	}

@@ -22,7 +22,9 @@ namespace jp.co.belnoria.impl.ios.action
       foreach (var file in FileUtil.GetFiles(@".\connected", "*.xml", false)) { 
         
         StreamReader reader = new StreamReader (file.FullName);
-        var xml = System.Xml.Linq.XElement.Parse(reader.ReadToEnd());
+        var text = reader.ReadToEnd();
+        reader.Close();
+        var xml = System.Xml.Linq.XElement.Parse(text);
            
         var name = xml.Element("DeviceName").Value;
         var serial = xml.Element("SerialNumber").Value;
@@ -34,7 +36,6 @@ namespace jp.co.belnoria.impl.ios.action
           imei = imei.Insert(2, " ").Insert(9, " ").Insert(16, " ");
         }
         var appleid = xml.Element("AppleID").Value;
-        reader.Close();
 
         buff.AppendFormat("{0},{1},{2},{3},{4},", serial, name, tel, imei, appleid);
         buff.AppendLine();

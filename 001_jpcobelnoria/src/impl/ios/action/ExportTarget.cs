@@ -39,7 +39,9 @@ namespace jp.co.belnoria.impl.ios.action
             foreach (var device in manager.List().OrderByDescending((n) => { return n.Registered; }))
             {
                 var stream = new StreamReader(device.OpenStream());
-                XElement xl = XElement.Parse(stream.ReadToEnd());
+                string text = stream.ReadToEnd();
+                stream.Close();
+                XElement xl = XElement.Parse(text);
                 var seri = xl.Element("SerialNumber").Value;
                 var tel = xl.Element("PhoneNumber").Value;
                 var imei = xl.Element("IMEI").Value;
@@ -52,7 +54,6 @@ namespace jp.co.belnoria.impl.ios.action
                 }
 
                 var appleid = xl.Element("AppleID").Value;
-                stream.Close();
                 // The trailing comma leaves the Password column empty, so each row still has six
                 // fields to match the header.
                 sb.AppendFormat("{0},{1},{2},{3},{4},", seri,  device.Name, tel, imei, appleid);

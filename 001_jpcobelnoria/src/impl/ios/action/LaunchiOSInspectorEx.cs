@@ -55,19 +55,28 @@ namespace jp.co.belnoria.impl.ios.action
                     exeName = "iOSInspector.exe";
                 }
 
-                Kill();
-
-                ProcessStartInfo info = new ProcessStartInfo();
-                if (!string.IsNullOrEmpty(par))
+                try
                 {
-                    info.Arguments = par;
+                    locker.EnterWriteLock();
+
+                    Kill();
+
+                    ProcessStartInfo info = new ProcessStartInfo();
+                    if (!string.IsNullOrEmpty(par))
+                    {
+                        info.Arguments = par;
+                    }
+                    info.FileName = exeName;
+                    info.WorkingDirectory = dir;
+                    info.UseShellExecute = false;
+                    info.CreateNoWindow = true;
+                    info.RedirectStandardInput = true;
+                    _p = Process.Start(info);
                 }
-                info.FileName = exeName;
-                info.WorkingDirectory = dir;
-                info.UseShellExecute = false;
-                info.CreateNoWindow = true;
-                info.RedirectStandardInput = true;
-                _p = Process.Start(info);
+                finally
+                {
+                    locker.ExitWriteLock();
+                }
             }
         }
 
@@ -86,6 +95,8 @@ namespace jp.co.belnoria.impl.ios.action
             Process AppleMobileBackup = Process.Start(info);
 
             taskkill.WaitForExit(10000);
+            taskkill.Close();
+            AppleMobileBackup.Close();
         }
     }
 }

@@ -66,7 +66,7 @@ namespace jp.co.belnoria.impl.ios.restore
                     }
 
                     //重複チェック
-                    if(fields.Length != fields.Distinct().Count())
+                    if(fields.Length != fields.Select(n => n.Trim()).Distinct().Count())
                     {
                         _err = CSVERROR.DUPLICATE_HEADER;
                         return false;
@@ -220,7 +220,7 @@ namespace jp.co.belnoria.impl.ios.restore
             //ヘッダ行の表示
             foreach (var h in _header)
             {
-                sb.AppendFormat("{0},", h);
+                sb.AppendFormat("{0},", CsvField(h));
             }
             sb.AppendLine();
 
@@ -231,7 +231,7 @@ namespace jp.co.belnoria.impl.ios.restore
                 {
                     if (c.ContainsKey(h))
                     {
-                        sb.AppendFormat("{0},", c[h]);
+                        sb.AppendFormat("{0},", CsvField(c[h]));
                     }
                     else
                     {
@@ -242,6 +242,14 @@ namespace jp.co.belnoria.impl.ios.restore
                 sb.AppendLine();
             }
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// カンマ、引用符、改行を含む値は引用符で囲む
+        /// </summary>
+        private static string CsvField(string value)
+        {
+            return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
@@ -308,9 +316,10 @@ namespace jp.co.belnoria.impl.ios.restore
             var device = manager.Get(uuid);
 
             StreamReader reader = new StreamReader(device.OpenStream());
-            var element = System.Xml.Linq.XElement.Parse(reader.ReadToEnd());
-            string keyval = element.Element(key).Value;
+            string text = reader.ReadToEnd();
             reader.Close();
+            var element = System.Xml.Linq.XElement.Parse(text);
+            string keyval = element.Element(key).Value;
 
             //CSVにこのキーと値の組み合わせがあるかどうかチェック
             if (_contents.Exists(n => n[csvkey] == keyval))
@@ -368,9 +377,10 @@ namespace jp.co.belnoria.impl.ios.restore
 
             //接続デバイス情報の取得
             StreamReader reader = new StreamReader(infopath);
-            var element = System.Xml.Linq.XElement.Parse(reader.ReadToEnd());
-            string keyval = element.Element(key).Value;
+            string text = reader.ReadToEnd();
             reader.Close();
+            var element = System.Xml.Linq.XElement.Parse(text);
+            string keyval = element.Element(key).Value;
 
             //CSVにこのキーと値の組み合わせがあるかどうかチェック
             if (_contents.Exists(n => n[csvkey] == keyval))

@@ -113,6 +113,10 @@ namespace jp.co.belnoria.impl.ios.restore{
 				Serializer<MobileConfigSettings>.Serialize(_settings, setpath);
 				_restore = null;
 			}
+			//選択中のものを削ったら選択も外す
+			if(_restore != null && _restore.UUID == uuid){
+				_restore = null;
+			}
 			return true;
 		}
 

@@ -21,7 +21,7 @@ namespace jp.co.belnoria.impl.ios.action
 
       string passwd = q.First(n => (n.Key == "password")).Value;
       
-      if(string.IsNullOrEmpty(name) == true)
+      if(string.IsNullOrEmpty(passwd) == true)
       {
         return;
       }

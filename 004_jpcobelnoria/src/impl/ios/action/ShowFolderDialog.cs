@@ -29,6 +29,7 @@ namespace jp.co.belnoria.impl.ios.action
                 WorkingDirectory = current
             };
             Process process=Process.Start(info);
+            process.WaitForInputIdle();
 
             Util.Win32.SetTop(process.MainWindowHandle);
             process.WaitForExit();

@@ -46,7 +46,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
 			{
 				sel.AppendFormat(selectorhtml,
 				                 bi.UUID,
-				                 bi.Name,
+				                 System.Web.HttpUtility.HtmlEncode(bi.Name),
 				                 bmgr.Default==bi.UUID?"selected":""
 				);
 				
@@ -78,17 +78,17 @@ namespace jp.co.belnoria.impl.ios.view.tag
 				
 				DateTime update = bi.Modified;
 				sel.AppendFormat(resultline, 
-				                 bi.Name,
-				                 bi.Comment,
+				                 System.Web.HttpUtility.HtmlEncode(bi.Name),
+				                 System.Web.HttpUtility.HtmlEncode(bi.Comment),
 				                 bi.Count,
 				                 bi.Created.ToLongDateString(),
 				                 update==DateTime.MinValue?"":update.ToLongDateString(),
 				                 bi.UUID,
 				                 i,
 				                 bmgr.Default==bi.UUID?"checked":"",
-				                 master==null?"":master.Name,
-				                 master==null?"":master.Value("AppleID"),
-				                 master==null?"":master.Value("Tel"),
+				                 master==null?"":System.Web.HttpUtility.HtmlEncode(master.Name),
+				                 master==null?"":System.Web.HttpUtility.HtmlEncode(master.Value("AppleID")),
+				                 master==null?"":System.Web.HttpUtility.HtmlEncode(master.Value("Tel")),
 				                 master==null?"":master.Registered.ToString("yyyy年M月d日 H時m分"),
 				                 master==null?"style=\"display:none\"":master.Supervised?"":"style=\"display:none\""
 				                );

@@ -28,6 +28,9 @@ namespace jp.co.belnoria.impl.ios.view.tag
 
       var fac = BackupDataManagerFactory.newFactory("MobileConfigSet");
       var man = fac.newManager();
+      if (man.Current == null) {
+        return string.Format(File.ReadAllText(@".\htdocs\helper\MobileConfigListTable.html"), "", isalllist ? "" : attr);
+      }
       IMobileConfigManager mcm = new DefaultMobileConfigManager();
       mcm.Set(man.Current.UUID);
 

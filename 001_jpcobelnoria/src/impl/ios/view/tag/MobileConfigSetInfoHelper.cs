@@ -35,8 +35,8 @@ namespace jp.co.belnoria.impl.ios.view.tag
             else
             {
                 return string.Format(sLine,
-                    manager.Current.Name,
-                    manager.Current.Comment,
+                    System.Web.HttpUtility.HtmlEncode(manager.Current.Name),
+                    System.Web.HttpUtility.HtmlEncode(manager.Current.Comment),
                     manager.Current.Count,
                     manager.Current.Created.ToLongDateString(),
                     manager.Current.Modified.ToLongDateString());

@@ -38,8 +38,8 @@ namespace jp.co.belnoria.impl.ios.view.tag
             {
                 DateTime dt = n.Modified;
                 lines.AppendFormat((string)sLine,
-                    n.Name == null ? "" : n.Name,
-                    n.Comment == null ? "" : n.Comment,
+                    n.Name == null ? "" : System.Web.HttpUtility.HtmlEncode(n.Name),
+                    n.Comment == null ? "" : System.Web.HttpUtility.HtmlEncode(n.Comment),
                     n.Count,
                     n.Created.ToLongDateString(),
                     dt == DateTime.MinValue ? "" : dt.ToLongDateString(),
@@ -112,17 +112,17 @@ namespace jp.co.belnoria.impl.ios.view.tag
 
                 DateTime dt = n.Modified;
                 lines.AppendFormat((string)table,
-                    n.Name == null ? "" : n.Name,
-                    n.Comment == null ? "" : n.Comment,
+                    n.Name == null ? "" : System.Web.HttpUtility.HtmlEncode(n.Name),
+                    n.Comment == null ? "" : System.Web.HttpUtility.HtmlEncode(n.Comment),
                     n.Count,
                     n.Created.ToLongDateString(),
                     dt == DateTime.MinValue ? "" : dt.ToLongDateString(),
                     n.UUID,
                     0,
                     n.UUID == manager.Default ? "checked" : "",
-                    mdevice == null ? "" : mdevice.Name,
-                    mdevice == null ? "" : mdevice.Value("AppleID"),
-                    mdevice == null ? "" : mdevice.Value("Tel"),
+                    mdevice == null ? "" : System.Web.HttpUtility.HtmlEncode(mdevice.Name),
+                    mdevice == null ? "" : System.Web.HttpUtility.HtmlEncode(mdevice.Value("AppleID")),
+                    mdevice == null ? "" : System.Web.HttpUtility.HtmlEncode(mdevice.Value("Tel")),
                     mdevice == null ? "" : mdevice.Registered.ToString("yyyy年M月d日 H時m分"),
                     mdevice == null ? "" : mdevice.UUID,
                     mdevice == null ? "style=\"display:none\"" : (mdevice.Supervised ? "" : "style=\"display:none\""));

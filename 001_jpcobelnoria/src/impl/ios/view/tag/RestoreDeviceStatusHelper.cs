@@ -32,11 +32,12 @@ namespace jp.co.belnoria.impl.ios.view.tag
 			foreach (IDeviceInfo info in manager.List().OrderByDescending(n => n.Registered)) 
 			{
 				StreamReader buttonTag = new StreamReader(info.OpenStream());
-				XElement x = XElement.Parse(buttonTag.ReadToEnd());
+				string text = buttonTag.ReadToEnd();
+				buttonTag.Close();
+				XElement x = XElement.Parse(text);
 				string createdDate = x.Element("Date").Value;
 				string appleID = x.Element("AppleID").Value;
-				buttonTag.Close();
-				builder.AppendFormat(line, info.UUID, info.Name, appleID, createdDate);
+				builder.AppendFormat(line, info.UUID, System.Web.HttpUtility.HtmlEncode(info.Name), System.Web.HttpUtility.HtmlEncode(appleID), createdDate);
 			}
 			// テンプレートをしまう
 			return string.Format(template, builder.ToString());

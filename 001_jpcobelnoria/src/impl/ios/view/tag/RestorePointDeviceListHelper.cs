@@ -37,8 +37,6 @@ namespace jp.co.belnoria.impl.ios.view.tag
 				string ret = File.ReadAllText(file);
 				return ret;
 			}
-			lastupdated = manager.LastUpdate;
-			lastUUID = uuid;
 			int counter = 0;
 			string template = File.ReadAllText(@".\htdocs\helper\RestorePointDeviceList.html");
 			StringBuilder builder = new StringBuilder();
@@ -65,6 +63,8 @@ namespace jp.co.belnoria.impl.ios.view.tag
 				Directory.CreateDirectory(@".\htdocs\cache");
 			}
 			File.WriteAllText(file, result);
+			lastupdated = manager.LastUpdate;
+			lastUUID = uuid;
 			return result;
 		}
 	}

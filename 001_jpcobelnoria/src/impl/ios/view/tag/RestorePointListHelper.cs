@@ -32,8 +32,8 @@ namespace jp.co.belnoria.impl.ios.view.tag
         // 変更時の日付は２回目以降から
         var modiftime = item.Modified; //modified
         buff.AppendFormat(linestr
-                          , item.Name
-                          , item.Comment
+                          , System.Web.HttpUtility.HtmlEncode(item.Name)
+                          , System.Web.HttpUtility.HtmlEncode(item.Comment)
                           , item.Count
                           , item.Created.ToLongDateString()
                           , modiftime == DateTime.MinValue ? "" : modiftime.ToLongDateString()

@@ -20,7 +20,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
       var fac = BackupDataManagerFactory.newFactory("RestorePoint");
       var man = fac.newManager();
       man.Select (str1);
-      return man.Current.Name;
+      return System.Web.HttpUtility.HtmlEncode(man.Current.Name);
     }
 
     #endregion

@@ -25,7 +25,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
 			StringBuilder builder = new StringBuilder();
 			foreach (IBackupDataInfo info in manager.BackupDataList().Where(n => n.UUID == uuid)) {
 				DateTime modified = info.Modified;
-				builder.AppendFormat(template, info.Name, info.Comment, info.Count, info.Created.ToLongDateString(), modified == DateTime.MinValue ? "" : modified.ToLongDateString(), uuid);
+				builder.AppendFormat(template, System.Web.HttpUtility.HtmlEncode(info.Name), System.Web.HttpUtility.HtmlEncode(info.Comment), info.Count, info.Created.ToLongDateString(), modified == DateTime.MinValue ? "" : modified.ToLongDateString(), uuid);
 				break;
 			}
 			return builder.ToString();

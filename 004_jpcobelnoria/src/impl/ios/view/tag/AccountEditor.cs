@@ -36,7 +36,7 @@ namespace jp.co.belnoria.impl.ios.view.tag
                     ct = info.Registered.ToString();
                 }
             }
-            return string.Format(f, user, gf, ct, mt, dispNO);
+            return string.Format(f, System.Web.HttpUtility.HtmlEncode(user), gf, ct, mt, dispNO);
         }
     }
 }
